@@ -210,22 +210,22 @@ namespace KNmCapHEBD
 
         public Object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] oParams;
-            // Anything other than DBNull is cast directly; a non-array value throws
-            // InvalidCastException, which is caught below and reported as a COM error with the
-            // exception type name.
-            if (!(Data is System.DBNull))
-            {
-                oParams = (object[])Data;
-            }
-            else
-            {
-                // DBNull becomes a one-element array holding an empty string, matching what
-                // AS_GetRecords sends for a missing parameter.
-                oParams = new object[1] { "" };
-            }
+            object[] oParams = null;
             try
             {
+                // Anything other than DBNull is cast directly; a non-array value throws
+                // InvalidCastException, which is caught below and reported as a COM error with the
+                // exception type name.
+                if (!(Data is System.DBNull))
+                {
+                    oParams = (object[])Data;
+                }
+                else
+                {
+                    // DBNull becomes a one-element array holding an empty string, matching what
+                    // AS_GetRecords sends for a missing parameter.
+                    oParams = new object[1] { "" };
+                }
                 return com.AS_DataRequest(ProviderName, oParams);
             }
             catch (FaultException ex)
@@ -435,18 +435,18 @@ namespace KNmCapHEBD
         public int Generic(object pDataIN, out object pDataOUT)
         {
             object[] oParams;
-            // DBNull is sent as a one-element array holding an empty string; other inputs must
-            // already be object[] or the cast throws inside the catch-all below.
-            if ((pDataIN is System.DBNull))
-            {
-                oParams = new object[1] { "" };
-            }
-            else
-            {
-                oParams = (object[])pDataIN;
-            }
             try
             {
+                // DBNull is sent as a one-element array holding an empty string; other inputs must
+                // already be object[] or the cast throws inside the catch-all below.
+                if ((pDataIN is System.DBNull))
+                {
+                    oParams = new object[1] { "" };
+                }
+                else
+                {
+                    oParams = (object[])pDataIN;
+                }
                 object[] pDataOUTObj;
                 int p = com.Generic(oParams, out pDataOUTObj);
                 pDataOUT = pDataOUTObj;
