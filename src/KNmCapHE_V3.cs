@@ -79,8 +79,12 @@ namespace KNmCapHEBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call replaces the channel without closing the previous one. Values are cached
-            // for reconnects in InicializaServer.
+            // Each call aborts the previous channel, usually faulted by then, and replaces it.
+            // Values are cached for reconnects in InicializaServer.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IBridgeWcfService>(valueA, valueB).Channel;
         }
         #endregion Appserver
@@ -700,8 +704,8 @@ namespace KNmCapHEBD
 
         /// <summary>
         /// A faulted WCF channel cannot be closed cleanly and Close would throw, so it is aborted
-        /// instead. Only the current channel is released; channels replaced by Set_Appserver are
-        /// not.
+        /// instead. Only the current channel is left to release; Set_Appserver has aborted those it
+        /// replaced.
         /// </summary>
         public void Dispose()
         {
