@@ -13,7 +13,7 @@ namespace KNmCapHEBD
     [Guid("0C6F8CC0-95EB-4F26-9BE1-1AF624F5AF54")]
     public interface IKNmCapHE
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -46,8 +46,8 @@ namespace KNmCapHEBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
 
         public KNmCapHE()
@@ -62,7 +62,7 @@ namespace KNmCapHEBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A return of 1 from the service login is treated as failure and surfaced with the
             // service's error text; any other value counts as success. If ProgramLogin itself
             // swallowed a communication or timeout error it returns 0, so the reconnect proceeds
@@ -75,17 +75,17 @@ namespace KNmCapHEBD
         #endregion Global
 
         #region Appserver
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // Each call aborts the previous channel, usually faulted by then, and replaces it.
             // Values are cached for reconnects in InicializaServer.
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<ServiceReference.IBridgeWcfService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IBridgeWcfService>(host, port).Channel;
         }
         #endregion Appserver
 

@@ -8,15 +8,15 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Opens the session channel of contract T to the application server at
-    /// net.tcp://valueA:valueB/, valueA being its host name and valueB its port.
+    /// net.tcp://host:port/.
     /// </summary>
     public class ServiceWrapper<T>
     {
         private ChannelFactory<T> factory;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
-            factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+            factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + host + ":" + port + "/"));
             AddKnownTypes(factory.Endpoint.Contract);
         }
 
