@@ -402,9 +402,8 @@ namespace KNmCapHEBD
                 // Cached before the cast so InicializaServer can replay this exact login after a
                 // dropped connection. The cache is kept even when the call below fails.
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                int p = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int p = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return p;
             }
@@ -419,13 +418,13 @@ namespace KNmCapHEBD
                 // Communication and timeout failures return 0 with the message instead of
                 // throwing, so InicializaServer's check for 1 does not treat them as a rejected
                 // login.
-                p_data_out = (Int32)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
             catch (TimeoutException ex)
             {
-                p_data_out = (Int32)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
@@ -443,7 +442,7 @@ namespace KNmCapHEBD
             {
                 // DBNull is sent as a one-element array holding an empty string; other inputs must
                 // already be object[] or the cast throws inside the catch-all below.
-                if ((pDataIN is System.DBNull))
+                if (pDataIN is System.DBNull)
                 {
                     oParams = new object[1] { "" };
                 }
@@ -487,9 +486,7 @@ namespace KNmCapHEBD
         {
             try
             {
-                DateTime p;
-                p = com.BuscarFechaServidor();
-                return p;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -555,9 +552,8 @@ namespace KNmCapHEBD
         {
             try
             {
-                object[] pArrPrograma1 = (object[])pArrPrograma;
                 object[] pDataOUTObj;
-                com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pDataOUTObj);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUTObj);
                 pDataOUT = pDataOUTObj;
             }
             catch (FaultException ex)
@@ -591,9 +587,7 @@ namespace KNmCapHEBD
         {
             try
             {
-                object[] oParams = (object[])pDataIN;
-                int p = com.GenerarRMT(oParams);
-                return p;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -626,8 +620,7 @@ namespace KNmCapHEBD
         {
             try
             {
-                object[] oParams = (object[])pDataIN;
-                com.AsignaEmpresa(oParams);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -660,10 +653,9 @@ namespace KNmCapHEBD
         {
             try
             {
-                object[] p1 = (object[])pDataIN;
-                object[] a;
-                int p=com.EjecutarSQL(p1, out a, out pStError);
-                pDataOUT = a;
+                object[] pDataOUTObj;
+                int p = com.EjecutarSQL((object[])pDataIN, out pDataOUTObj, out pStError);
+                pDataOUT = pDataOUTObj;
 
                 return p;
             }
@@ -676,20 +668,18 @@ namespace KNmCapHEBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] p1 = (object[])pDataIN;
-                object[] a;
-                int p = com.EjecutarSQL(p1, out a, out pStError);
-                pDataOUT = a;
+                object[] pDataOUTObj;
+                int p = com.EjecutarSQL((object[])pDataIN, out pDataOUTObj, out pStError);
+                pDataOUT = pDataOUTObj;
 
                 return p;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] p1 = (object[])pDataIN;
-                object[] a;
-                int p = com.EjecutarSQL(p1, out a, out pStError);
-                pDataOUT = a;
+                object[] pDataOUTObj;
+                int p = com.EjecutarSQL((object[])pDataIN, out pDataOUTObj, out pStError);
+                pDataOUT = pDataOUTObj;
 
                 return p;
             }
